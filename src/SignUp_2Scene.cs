@@ -116,7 +116,7 @@ public class SignUp_2Scene : MonoBehaviour {
 	}
 	
 	public void backClick(){
-		Application.LoadLevel ("Sign Up 1 Scene");
+		Application.LoadLevel ("Signup_1");
 	}
 	
 	public void onSignUp(string data){

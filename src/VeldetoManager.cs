@@ -44,9 +44,10 @@ public class VeldetoManager : MonoBehaviour {
 	private static string buffer;
 
 	/// <summary>
-	/// Servers are tried in order, and _server wraps back to 0 after the last one.
+	/// Servers are tried in order, and _server wraps back to 0 after the last one. The setting
+	/// VELDETO_SERVERS (addresses separated by commas) replaces the list when it is set.
 	/// </summary>
-	private static string[] _servers = {
+	private static string[] _servers = Environment.GetEnvironmentVariable("VELDETO_SERVERS") != null ? Environment.GetEnvironmentVariable("VELDETO_SERVERS").Split(',') : new string[] {
 					"wss://server.coinapi.example:27182/api/1.0.0",
 					"wss://server1.coinapi.example:27182/api/1.0.0",
 					"wss://server2.coinapi.example:27182/api/1.0.0",

@@ -206,7 +206,8 @@ public class VeldetoManager : MonoBehaviour {
 			ws = new WebSocket(_servers[_server]);
 
 			// The outcome depends only on the certificate's hash and serial matching these fixed
-			// strings.
+			// strings. Only a wss:// link has a certificate to check.
+			if (ws.IsSecure)
 			ws.SslConfiguration.ServerCertificateValidationCallback = 
 				(sender, certificate, chain, sslPolicyErrors) => 
 			{ 

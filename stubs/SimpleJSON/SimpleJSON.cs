@@ -101,7 +101,7 @@ namespace SimpleJSON
 
 		public override string ToString()
 		{
-			return "{" + string.Join(",", members.Select(m => Quote(m.Key) + ":" + m.Value)) + "}";
+			return "{" + string.Join(",", members.Select(m => Quote(m.Key) + ":" + m.Value.ToString())) + "}";
 		}
 	}
 

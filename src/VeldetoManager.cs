@@ -339,6 +339,12 @@ public class VeldetoManager : MonoBehaviour {
 			ws.OnClose += (sender, e) =>
 			{
 				Debug.Log("Close Detected");
+				// This WebSocketSharp reports a link that fails or breaks as an unclean close where
+				// other builds raise OnError, so such a close counts and is reported as an error.
+				if (!e.WasClean) {
+					_server_error_counter++;
+					if (OnError != null) OnError("Please, login again.");
+				}
 			};
 			
 			ws.OnError += (sender, e) =>

@@ -32,6 +32,8 @@ zwIDAQAB
 	public int Reward = 1000;
 	/// <summary>The calling code of the country the server places its users in.</summary>
 	public string CountryCode = "+44";
+	/// <summary>Where the texted confirmation codes go: this program's console.</summary>
+	public Action<string> Texted = Console.WriteLine;
 
 	class Account
 	{
@@ -84,7 +86,7 @@ zwIDAQAB
 	}
 
 	// The key frame: a new AES key text, RSA-encrypted with public key 0.
-	static string KeyFrame(out string key)
+	public static string KeyFrame(out string key)
 	{
 		key = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24));
 		using (RSA rsa = RSA.Create()) {
@@ -96,7 +98,7 @@ zwIDAQAB
 
 	static byte[] AesKey(string key) { return SHA256.HashData(Encoding.UTF8.GetBytes(key)); }
 
-	static string Encrypt(string text, string key)
+	public static string Encrypt(string text, string key)
 	{
 		using (Aes aes = Aes.Create()) {
 			aes.Key = AesKey(key);
@@ -257,7 +259,7 @@ zwIDAQAB
 		if (phone == "" || !phone.All(char.IsDigit)) throw new Refused("Please, enter a valid phone number.");
 		account.Phone = Text(request, "phone_prefix") + phone;
 		account.Code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
-		Console.WriteLine("[sms to " + account.Phone + "] Your Veldeto confirmation code is " + account.Code);
+		Texted("[sms to " + account.Phone + "] Your Veldeto confirmation code is " + account.Code);
 		return Ok(session, new JsonObject());
 	}
 

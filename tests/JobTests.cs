@@ -161,8 +161,9 @@ public class JobTests
 	[Fact]
 	public void EchoScreenAddsEachAnswer()
 	{
-		Play.Run("scene test", "click OnClick", "wait 0.5");
 		string echo = "{\"id\":\"echo\",\"arg\":\"lalala\"}\r\n";
+		Play.Run("scene test", "click OnClick");
+		Play.Until(() => Play.Text("EchoText") == echo + echo);
 		Assert.Equal(echo + echo, Play.Text("EchoText"));
 	}
 

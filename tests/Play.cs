@@ -23,6 +23,8 @@ public static class Play
 
 	static Play()
 	{
+		// The tests' thread is one of the pool's; the sockets' callbacks must not wait for another.
+		System.Threading.ThreadPool.SetMinThreads(16, 16);
 		Server.Texted = line => texted = line;
 		Server.Start(Port, 1234);
 		Environment.SetEnvironmentVariable("VELDETO_SERVERS", "ws://127.0.0.1:" + Port + "/api/1.0.0,ws://127.0.0.1:" + PeerPort + "/api/1.0.0");
@@ -52,6 +54,12 @@ public static class Play
 	{
 		GameObject go = GameObject.Find(name);
 		return go.GetComponent<InputField>() != null ? go.GetComponent<InputField>().text : go.GetComponent<Text>().text;
+	}
+
+	/// <summary>Runs frames until done, for five seconds at most.</summary>
+	public static void Until(Func<bool> done)
+	{
+		for (int i = 0; i < 50 && !done(); i++) Player.Frames(0.1);
 	}
 
 	/// <summary>The first three sign-up steps; the texted code comes back.</summary>

@@ -102,13 +102,14 @@ public class RuleTests
 
 	static void ConnectAfterThreeErrors(Func<int> errors)
 	{
+		string key = VeldetoManager.key;
 		int before = errors();
 		for (int i = 0; i < 10 && errors() < before + 3; i++) {
 			VeldetoManager.connect();
 			Play.Run("wait 0.1");
 		}
 		VeldetoManager.connect();
-		Play.Run("wait 0.3");
+		Play.Until(() => VeldetoManager.key != key);
 	}
 
 	[Fact]
@@ -144,7 +145,7 @@ public class RuleTests
 			Reply("{\"id\":\"ok\",\"balance\":\"777\"}");
 			for (int i = 0; i < 5; i++) {
 				VeldetoManager.send("{}");
-				Play.Run("wait 0.1");
+				Play.Until(() => heard.Count >= i);
 				if (i == 1) Assert.NotEqual("999", VeldetoManager.balance);
 				if (i == 2) Assert.Equal("5", VeldetoManager.balance);
 			}

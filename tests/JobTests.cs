@@ -53,6 +53,8 @@ public class JobTests
 		Play.Run("scene SignUp_2", "click backClick");
 		Assert.Equal("Signup_1", Host.sceneName);
 		Assert.Contains("[open] http://help.example/article/4-terms-of-service", Play.Run("click OnTermsOfServiceClick"));
+		Play.Run("scene SignUp_3");
+		Assert.Equal("44", Play.Text("Prefix"));
 	}
 
 	[Fact]
@@ -68,6 +70,7 @@ public class JobTests
 		Assert.Contains("[box] Reward: You have earned 1.000 Taps Reward", printed);
 		Assert.Equal((block + 1).ToString(), Play.Text("BlockValueText"));
 		Assert.Equal("1.000 TAP", Play.Text("BalanceText"));
+		Assert.Equal(" Congratulations!!! Level UP!!", Play.Text("NetStatusMessageText"));
 		Play.Run("press OK", "wait 1.1", "tap 540 960 3");
 		Assert.Equal("60 %", Play.Text("BlockPercentage"));
 		Assert.Equal("3", Play.Text("TapsSecValueText"));

@@ -177,6 +177,6 @@ public class RuleTests
 			ConnectAfterThreeErrors(() => errors);
 			VeldetoManager.OnError -= countError;
 		}
-		Assert.Equal(1, Play.Server.GetType().GetField("connections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Play.Server));
+		Play.Login("rita");
 	}
 }

@@ -54,8 +54,6 @@ zwIDAQAB
 	WebSocketServer api, echo;
 	int connections;
 
-	public int Port { get { return api.Port; } }
-
 	public void Start(int port, int echoPort)
 	{
 		api = new WebSocketServer(IPAddress.Loopback, port);

@@ -17,7 +17,7 @@ namespace SimpleJSON
 		static readonly JsonSerializerOptions writing = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 		public virtual JSONNode this[string key] { get { return new JSONMissing(null, key); } set { } }
-		public virtual JSONNode this[int index] { get { return new JSONMissing(null, null); } set { } }
+		public virtual JSONNode this[int index] { get { return new JSONMissing(null, null); } }
 		public virtual int Count { get { return 0; } }
 		public virtual string Value { get { return ""; } set { } }
 		public virtual JSONArray AsArray { get { return this as JSONArray ?? new JSONArray(); } }
@@ -97,8 +97,6 @@ namespace SimpleJSON
 			set { members[key] = value ?? new JSONData(null); }
 		}
 
-		public override int Count { get { return members.Count; } }
-
 		public override string ToString()
 		{
 			return "{" + string.Join(",", members.Select(m => Quote(m.Key) + ":" + m.Value.ToString())) + "}";
@@ -111,7 +109,6 @@ namespace SimpleJSON
 
 		public override JSONNode this[int index] {
 			get { return index >= 0 && index < items.Count ? items[index] : new JSONMissing(null, null); }
-			set { items[index] = value; }
 		}
 
 		public override int Count { get { return items.Count; } }

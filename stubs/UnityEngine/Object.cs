@@ -167,7 +167,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (!this || !gameObject.activeInHierarchy) {
-				Debug.LogError("Coroutine couldn't be started because the game object '" + (gameObject == null ? "" : gameObject.name) + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + ((object)gameObject == null ? "" : gameObject.name) + "' is inactive!");
 				return null;
 			}
 			Coroutine coroutine = new Coroutine { routine = routine };

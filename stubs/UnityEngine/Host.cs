@@ -66,7 +66,6 @@ namespace UnityEngine
 		/// <summary>One frame: Start where due, Update, coroutines, then a requested scene load.</summary>
 		public static void Frame(float deltaTime)
 		{
-			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
 			Time.timeSinceLevelLoad += deltaTime;
 			List<MonoBehaviour> scripts = Live().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();

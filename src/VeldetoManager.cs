@@ -274,7 +274,7 @@ public class VeldetoManager : MonoBehaviour {
 							_nodes = jsonResponse["nodes"].AsInt;
 						}
 						if (jsonResponse["tapusd"] != null) {
-							_tapusd = decimal.Parse((string)jsonResponse["tapusd"]);
+							_tapusd = decimal.Parse((string)jsonResponse["tapusd"], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						if (jsonResponse["network_status"] != null) {
 							_net_status = jsonResponse["network_status"]["status"].Value;

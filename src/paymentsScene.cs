@@ -96,9 +96,9 @@ public class paymentsScene : MonoBehaviour {
 			
 			msgTitle = "Send Taps Failed";
 			
-			if (amount.text == string.Empty) {
-				// An empty amount is replaced with 0.001 and the dialog is not shown, so the user
-				// has to press send again.
+			if (amount.text == string.Empty || decimal.Parse(amount.text) <= 0) {
+				// An empty, zero or negative amount is replaced with 0.001 and the dialog is not
+				// shown, so the user has to press send again.
 				msgMessage = "Amount can't be empty, zero or negative. Setting default value of 0.001 Taps";
 				modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 				amount.text = "0.001";
@@ -110,9 +110,9 @@ public class paymentsScene : MonoBehaviour {
 					username.text = string.Empty;
 					
 				} else {
-					// Formatted to exactly three decimals so send can strip the point to get
-					// thousandths, e.g. "2.5" becomes "2.500" and then "2500".
-					amountText = decimal.Parse(amount.text).ToString("F3");
+					// Formatted to exactly three decimals, with a point in every locale, so send can
+					// strip the point to get thousandths, e.g. "2.5" becomes "2.500" and then "2500".
+					amountText = decimal.Parse(amount.text).ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
 
 					msgTitle 	= "Send Taps";
 					msgMessage 	= "You are about to send " + amountText + " Taps to @" + username.text + ", are you sure?";

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Endgame;
 using SimpleJSON;
@@ -96,6 +97,18 @@ public class JobTests
 		Assert.Equal("Home", Host.sceneName);
 		Assert.Equal("0.500 TAP", Play.Text("BalanceText"));
 		Assert.Contains("showOptionalMessage", Play.Run("scene Payments", "click optinalMessageClick"));
+
+		// Where the decimal mark is a comma, the amount still goes out in thousandths and the
+		// server's dotted rate reads the same.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+		try {
+			Assert.Contains("[box] Send Taps: 0.250 Taps has been sent to @pia", Play.Run("type Username pia", "type Amount 0,25", "click sendClick", "answer yes"));
+			Assert.Equal(0.05m, VeldetoManager.tapusd);
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+			CultureInfo.DefaultThreadCurrentCulture = null;
+		}
 	}
 
 	[Fact]

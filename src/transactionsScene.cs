@@ -49,6 +49,8 @@ public class transactionsScene : MonoBehaviour
 		if (!VeldetoManager.isAlive)
 		{
 			loadingPanel.SetActive(true);
+			// No page is asked for again while the link comes back.
+			loadingTransactions = true;
 			
 			VeldetoManager.OnError += new VeldetoManager.OnErrorEvent(onError);
 			VeldetoManager.OnReceive += new VeldetoManager.OnReceiveEvent(onGetTapsTransactions);
@@ -81,6 +83,7 @@ public class transactionsScene : MonoBehaviour
 		loadingPanel.SetActive(false);
 		
 		transScrollList = gameObject.GetComponent<ScrollList>();
+		loadingTransactions = false;
 		getTransactions((int)skip,(int)limit);
 		yield return null;
 	}
@@ -173,6 +176,7 @@ public class transactionsScene : MonoBehaviour
 		
 		VeldetoManager.OnError  -= new VeldetoManager.OnErrorEvent(onError);
 		VeldetoManager.OnReceive -= new VeldetoManager.OnReceiveEvent(onGetTapsTransactions);
+		VeldetoManager.OnReceive -= new VeldetoManager.OnReceiveEvent(onGetTransactions);
 		
 		string msgTitle = "VeldeTo Session Lost";
 		string msgMessage = data;

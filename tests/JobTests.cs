@@ -131,6 +131,13 @@ public class JobTests
 		Assert.Equal(4, Rows().Length);
 		Assert.DoesNotContain("\"transactions\"", Play.Run("scroll 4000"));
 		Assert.Contains("\"skip\":0", Play.Run("scroll -500"));
+
+		// With the link down, a drag past the end brings it back and asks for the next page once.
+		Play.Server.Stop();
+		Play.Server.Start(Play.Port, 1234);
+		Scenes.Scroll(2000);
+		Scenes.Scroll(2000);
+		Assert.Contains("\"skip\":10", Play.Run("wait 0.3"));
 	}
 
 	static ItemButton[] Rows() { return GameObject.Find("Content").GetComponentsInChildren<ItemButton>(); }

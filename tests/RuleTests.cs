@@ -169,6 +169,14 @@ public class RuleTests
 			Play.Run("click getBalance", "tap 540 960 1");
 			Assert.Equal(new Color32(255, 208, 0, 255), GameObject.Find("NetStatusPanel").GetComponent<Image>().color);
 			Assert.Equal("20 %", Play.Text("BlockPercentage"));
+
+			// An error while the transactions request waits leaves no handler of the scene behind.
+			Peer.Replies.Enqueue(() => "not a frame");
+			Assert.Contains("[box] VeldeTo Session Lost: Please, login again.", Play.Run("scene Transactions"));
+			Play.Run("press OK");
+			Reply("{\"id\":\"ok\"}");
+			VeldetoManager.send("{}");
+			Assert.DoesNotContain("'TransactionList'", Play.Run("wait 0.3"));
 		} finally {
 			VeldetoManager.OnReceive -= hear;
 			Play.Server.Start(Play.Port, 1234);

@@ -155,7 +155,7 @@ public class VeldetoManager : MonoBehaviour {
 	}
 	
 	public static bool isAlive {
-		get { return ws.IsAlive; }
+		get { return ws != null && ws.IsAlive; }
 	}
 	
 	public static int stepsToLevel {
@@ -237,7 +237,7 @@ public class VeldetoManager : MonoBehaviour {
 						catch(Exception ex) {
 							Debug.Log (ex.Message);
 						}
-						OnReceive(rcvd_data);
+						if (OnReceive != null) OnReceive(rcvd_data);
 					}
 				}
 				else {
@@ -326,7 +326,7 @@ public class VeldetoManager : MonoBehaviour {
 					}
 					// Handlers get the decrypted JSON text whatever its id, including replies
 					// whose state was not copied.
-					OnReceive(rcvd_data);
+					if (OnReceive != null) OnReceive(rcvd_data);
 
 				}
 			};
@@ -355,7 +355,7 @@ public class VeldetoManager : MonoBehaviour {
 
 				Debug.Log("Internet connection problem detected: " + e.Message);
 				// Handlers get this fixed message rather than the socket's error text.
-				OnError("Please, login again.");
+				if (OnError != null) OnError("Please, login again.");
 			};
 			
 			ws.Connect();
@@ -374,6 +374,6 @@ public class VeldetoManager : MonoBehaviour {
 	public static void sendTest(string data, string output) {
 		// Raises OnReceive with the given reply without touching the socket. The data argument is
 		// not used.
-		OnReceive(output);
+		if (OnReceive != null) OnReceive(output);
 	}
 }

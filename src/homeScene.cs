@@ -218,7 +218,7 @@ public class homeScene : MonoBehaviour {
 				if( touch.phase == TouchPhase.Began ) {
 					touchPos = Camera.main.ScreenToWorldPoint(touch.position);
 					touchPos.z = 0;
-					if (   RectTransformUtility.RectangleContainsScreenPoint(panelRect, touchPos, cam)) {
+					if (   RectTransformUtility.RectangleContainsScreenPoint(panelRect, touch.position, cam)) {
 
 						circle = (GameObject)Instantiate(Resources.Load("Circle"));
 						circle.transform.position = touchPos;
@@ -241,8 +241,9 @@ public class homeScene : MonoBehaviour {
 							// about 50 taps. Difficulty must not be zero.
 							progressBar.size += 1f / VeldetoManager.difficulty;
 							// The level bar fills once across level × difficulty taps. With level
-							// 4 and difficulty 50, that is 200 taps.
-							levelBar.size += 1f / VeldetoManager.level / VeldetoManager.difficulty;
+							// 4 and difficulty 50, that is 200 taps. At level 0 it stays empty, as the
+							// replies draw it.
+							if (VeldetoManager.level != 0) levelBar.size += 1f / VeldetoManager.level / VeldetoManager.difficulty;
 						}
 
 						blockPercentage.text = (progressBar.size * 100f).ToString("F0") + " %";
@@ -558,14 +559,16 @@ public class homeScene : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// The handlers for the balance or mine request itself stay subscribed, and the modal's
-	/// OnComplete then goes back to the Main scene.
+	/// Every handler of the scene comes off, and the modal's OnComplete then goes back to the Main
+	/// scene.
 	/// </summary>
 	private IEnumerator onErrorManageResponse(string data){
 		loadingPanel.SetActive(false);
 		VeldetoManager.OnError -= onError;
 		VeldetoManager.OnReceive -= onGetTapsBalance;
 		VeldetoManager.OnReceive -= onGetTapsReward;
+		VeldetoManager.OnReceive -= onMineBlock;
+		VeldetoManager.OnReceive -= onGetBalance;
 		modalPanel.OnComplete = onErrorFunction;
 		modalPanel.ModalNativeBoxMessage("VeldeTo Session Lost",
 		                                 data);

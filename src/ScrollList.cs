@@ -174,7 +174,7 @@ public class ScrollList : MonoBehaviour {
 			pendingMessageIcon.color = new Color32(80, 191, 130, 255);
 			pendingMessage.text = "Transaction complete";
 		}
-		dateText.text = transDateTime.ToString("HH:mmtt -- MMMM dd, yyyy");
+		dateText.text = transDateTime.ToString("hh:mmtt -- MMMM dd, yyyy");
 
 		detailPanel.GetComponent<TransDetailFields>().transDetailsClick();
 	}

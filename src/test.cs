@@ -9,16 +9,20 @@ public class test : MonoBehaviour
     private WebSocket ws;
     private bool received = false;
     private string buffer;
+    private readonly object bufferLock = new object();
 
     private void Start()
     {
         ws = new WebSocket("wss://localhost:1234/1.0.0");
-        // websocket-sharp raises OnMessage off the main thread, so the handler only stores the
-        // text and sets a flag for Update to apply.
+        // websocket-sharp raises OnMessage off the main thread, so the handler only adds the
+        // text to the buffer and sets a flag for Update to apply.
         ws.OnMessage += (sender, e) =>
         {
-            buffer = e.Data;
-            received = true;
+            lock (bufferLock)
+            {
+                buffer += e.Data;
+                received = true;
+            }
         };
         ws.Connect();
     }
@@ -27,8 +31,12 @@ public class test : MonoBehaviour
     {
         if(received)
         {
-            text.text += buffer;
-            received = false;
+            lock (bufferLock)
+            {
+                text.text += buffer;
+                buffer = null;
+                received = false;
+            }
         }
     }
 

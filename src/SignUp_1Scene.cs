@@ -151,6 +151,6 @@ public class SignUp_1Scene : MonoBehaviour {
 	}
 
 	public void Update() {
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 	}
 }

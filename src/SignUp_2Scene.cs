@@ -149,6 +149,6 @@ public class SignUp_2Scene : MonoBehaviour {
 	}
 	
 	public void Update() {
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 	}
 }

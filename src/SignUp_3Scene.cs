@@ -151,6 +151,6 @@ public class SignUp_3Scene : MonoBehaviour {
 	}
 	
 	public void Update() {
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 	}
 }

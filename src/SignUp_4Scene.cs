@@ -142,6 +142,6 @@ public class SignUp_4Scene : MonoBehaviour {
 	/// take effect.
 	/// </summary>
 	public void Update() {
-		DoOnMainThread.ckeckQueue ();
+		DoOnMainThread.checkQueue ();
 	}
 }

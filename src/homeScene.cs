@@ -206,7 +206,7 @@ public class homeScene : MonoBehaviour {
 	void Update () {
 		// Runs the callbacks that socket events queued, so UI changes happen on Unity's main
 		// thread.
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 
 		// Tapping is ignored until the server reports the network as up, while a mine cycle runs,
 		// and while the menu is open.

@@ -134,7 +134,7 @@ public class loginScene : MonoBehaviour {
 	public void Update () {
 		// Runs queued socket callbacks on the main thread. Without this, login responses would
 		// never be processed in this scene.
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 	}
 
 	public void OnForgotPasswordClick(){

@@ -96,7 +96,7 @@ public class mainScene : MonoBehaviour {
 		
 	
 		// Socket callbacks can arrive off Unity's main thread; the work is queued and only run
-		// when Update calls ckeckQueue.
+		// when Update calls checkQueue.
 		DoOnMainThread.ExecuteOnMainThread.Enqueue(() =>
 		                                                              {
 			StartCoroutine(onConnectManageResponse(data));
@@ -195,7 +195,7 @@ public class mainScene : MonoBehaviour {
 		
 		// Runs the callbacks queued by the socket handlers; without it no queued response is ever
 		// handled.
-		DoOnMainThread.ckeckQueue ();
+		DoOnMainThread.checkQueue ();
 
 	}
 }

@@ -258,7 +258,7 @@ public class paymentsScene : MonoBehaviour {
 	// Update is called once per frame
 	public void Update () {
 		
-		DoOnMainThread.ckeckQueue ();
+		DoOnMainThread.checkQueue ();
 
 	}
 

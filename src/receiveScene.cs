@@ -11,7 +11,7 @@ public class receiveScene : MonoBehaviour {
 	
 	public void Update () {
 		
-		DoOnMainThread.ckeckQueue ();
+		DoOnMainThread.checkQueue ();
 		
 	}
 

@@ -72,6 +72,6 @@ public class settingsScene : MonoBehaviour {
     {
         // Runs every frame so work queued from other threads (such as SDK callbacks) executes on
         // the Unity main thread.
-        DoOnMainThread.ckeckQueue();
+        DoOnMainThread.checkQueue();
     }
 }

@@ -188,7 +188,7 @@ public class transactionsScene : MonoBehaviour
 
 	public void Update()
 	{
-		DoOnMainThread.ckeckQueue();
+		DoOnMainThread.checkQueue();
 	}
 
 	void onErrorFunction()

@@ -43,7 +43,7 @@ public class homeScene : MonoBehaviour {
 	private Resolution gameResolution;
 	private ScreenOrientation gameScreenOrientation;
 	private bool isNetUp = false;
-	private bool isMinning = false;
+	private bool isMining = false;
 	private Animator animator;
 
 	private bool showBanner = false;
@@ -80,7 +80,7 @@ public class homeScene : MonoBehaviour {
 	public void initAdvert(){
 		// For interstitials, closing the ad counts as watching it, so "hide" is what starts the
 		// reward request.
-		Heyzap.HZInterstitialAd.AdDisplayListener listener = delegate(string adState, string adTag) {
+		Heyzap.HZInterstitialAd.AdDisplayListener interstitialListener = delegate(string adState, string adTag) {
 			if( adState.Equals("show") ) {
 				Debug.Log( "Ad. Show" );
 				Debug.Log( Application.levelCount.ToString() );
@@ -89,7 +89,7 @@ public class homeScene : MonoBehaviour {
 			if( adState.Equals("hide") ) {
 				Debug.Log( "Ad. hide" );
 				Debug.Log( Application.levelCount.ToString() );
-				// isMinning stays true here and is cleared only when the mine response arrives.
+				// isMining stays true here and is cleared only when the mine response arrives.
 				getTapsReward();
 			}
 
@@ -105,14 +105,14 @@ public class homeScene : MonoBehaviour {
 				Debug.Log( "Ad. failed" );
 				modalPanel.ModalNativeBoxMessage("Unable to Mine the Block",
 				                                 "There is no Ad available. Please, try again in a couple of minutes.");
-				isMinning = false;
+				isMining = false;
 			}
 		};
-		Heyzap.HZInterstitialAd.SetDisplayListener(listener);
+		Heyzap.HZInterstitialAd.SetDisplayListener(interstitialListener);
 
 		// For rewarded video, "hide" only unlocks tapping; the reward is requested only on
 		// "incentivized_result_complete".
-		Heyzap.HZIncentivizedAd.AdDisplayListener listener2 = delegate(string adState, string adTag) {
+		Heyzap.HZIncentivizedAd.AdDisplayListener incentivizedListener = delegate(string adState, string adTag) {
 			if( adState.Equals("show") ) {
 				Debug.Log( "Ad. Show" );
 				Debug.Log( Application.levelCount.ToString() );
@@ -121,7 +121,7 @@ public class homeScene : MonoBehaviour {
 			if( adState.Equals("hide") ) {
 				Debug.Log( "Ad. hide" );
 				Debug.Log( Application.levelCount.ToString() );
-				isMinning = false;
+				isMining = false;
 			}
 			
 			if( adState.Equals("click") ) {
@@ -136,7 +136,7 @@ public class homeScene : MonoBehaviour {
 				Debug.Log( "Ad. failed" );
 				modalPanel.ModalNativeBoxMessage("Unable to Mine the Block",
 				                   "Must watch the entire video in order to get the reward");
-				isMinning = false;
+				isMining = false;
 			}
 			
 			if( adState.Equals("incentivized_result_complete") ) {
@@ -146,11 +146,11 @@ public class homeScene : MonoBehaviour {
 			if( adState.Equals("incentivized_result_incomplete") ) {
 				modalPanel.ModalNativeBoxMessage("Unable to Mine the Block",
 				                   "You must see the entire Ad in order to get the reward");
-				isMinning = false;
+				isMining = false;
 			}
 		};
 		
-		Heyzap.HZIncentivizedAd.SetDisplayListener(listener2);
+		Heyzap.HZIncentivizedAd.SetDisplayListener(incentivizedListener);
 	}
 	
 	public void fetchAdvert(){
@@ -210,7 +210,7 @@ public class homeScene : MonoBehaviour {
 
 		// Tapping is ignored until the server reports the network as up, while a mine cycle runs,
 		// and while the menu is open.
-		if (isNetUp && !isMinning && !menuPanel.GetComponent<MainMenuFields>().isOpen) {
+		if (isNetUp && !isMining && !menuPanel.GetComponent<MainMenuFields>().isOpen) {
 			Vector3 touchPos;
 			GameObject circle;
 
@@ -228,7 +228,7 @@ public class homeScene : MonoBehaviour {
 						if (progressBar.size > 0.98f) {
 							// Set before blockMined so more touches in this frame or the next
 							// cannot start a second cycle.
-							isMinning = true;
+							isMining = true;
 							blockMined();
 							progressBar.size = 0.00f;
 						} else {
@@ -269,9 +269,8 @@ public class homeScene : MonoBehaviour {
 
 	public IEnumerator DestroyDelayed(GameObject gObject)
 	{
-		GameObject objectToDestroy = gObject;
 		yield return new WaitForSeconds(0.5f);
-		Destroy (objectToDestroy);
+		Destroy (gObject);
 	}
 
 	// It's necessary to keep connected in only one scene. Let's use homeScene to do it.
@@ -345,7 +344,7 @@ public class homeScene : MonoBehaviour {
 	/// Does the same as the NO case in OnDialogClose.
 	/// </summary>
 	private void noFunction(){
-		isMinning = false;
+		isMining = false;
 	}
 
 	private void OnDialogClose (MNDialogResult result) {
@@ -355,7 +354,7 @@ public class homeScene : MonoBehaviour {
 			showAdvert();
 			break;
 		case MNDialogResult.NO:
-			isMinning=false;
+			isMining=false;
 			break;
 		}
 	}
@@ -399,7 +398,7 @@ public class homeScene : MonoBehaviour {
 			} else {
 				// Fills the bar by levels already done. With level 5 and 2 steps left, that is
 				// (5−2)/5 = 0.6. Level 0 is handled separately to avoid dividing by zero.
-				levelBar.size = (float)(VeldetoManager.level - VeldetoManager.stepsToLevel) / (float)VeldetoManager.level;
+				levelBar.size = (float)(VeldetoManager.level - VeldetoManager.stepsToLevel) / VeldetoManager.level;
 				levelPercentage.text = (levelBar.size * 100f).ToString ("F0") + " %";
 			}
 
@@ -468,7 +467,7 @@ public class homeScene : MonoBehaviour {
 			modalPanel.ModalNativeBoxMessage("Unable to Mine the Block", jsResponse["error"]);
 		}
 		// Cleared on success and on failure alike, so tapping starts again in both cases.
-		isMinning = false;
+		isMining = false;
 		
 		yield return null;
 	}
@@ -507,7 +506,7 @@ public class homeScene : MonoBehaviour {
 				levelBar.size = 0f;
 				levelPercentage.text = "0 %";
 			} else {
-				levelBar.size = (float)(VeldetoManager.level - VeldetoManager.stepsToLevel) / (float)VeldetoManager.level;
+				levelBar.size = (float)(VeldetoManager.level - VeldetoManager.stepsToLevel) / VeldetoManager.level;
 				levelPercentage.text = (levelBar.size * 100f).ToString ("F0") + " %";
 			}
 			

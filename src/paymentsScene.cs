@@ -8,7 +8,7 @@ public class paymentsScene : MonoBehaviour {
 	private ModalPanel modalPanel;
 	private LoadingPanel loadingPanel;
 	private string amountText;
-	private string senderText;
+	private string receiverText;
 
 	public Transform 	menuPanel;	
 
@@ -150,30 +150,30 @@ public class paymentsScene : MonoBehaviour {
 		InputField amountInputField 		= GameObject.Find ("Amount").GetComponent<InputField>();
 		InputField sendMessageInputField 	= amountInputField.transform.Find ("OptionalMessage").GetComponent<InputField>();
 		
-		JSONClass aux = new JSONClass ();
-		aux ["id"] = "send";
+		JSONClass input = new JSONClass ();
+		input ["id"] = "send";
 
 		loadingPanel.SetActive(true);
 
 		//Send payment to the recipent
-		senderText = toUsername.text;
-		aux ["to"] = toUsername.text;
+		receiverText = toUsername.text;
+		input ["to"] = toUsername.text;
 		if(amountInputField.text.Equals (string.Empty)) {
 			// This fallback does not change amountText, which is what gets sent.
 			amountInputField.text = "1";
 		}
 		
 		//Amount must be in 'milisatoshies' = amount*1000, strip decimal "."
-		aux ["amount"] = amountText.Replace (".", string.Empty);
-		aux ["username"] = VeldetoManager.username;
-		aux ["session_id"] = VeldetoManager.sessionId;
+		input ["amount"] = amountText.Replace (".", string.Empty);
+		input ["username"] = VeldetoManager.username;
+		input ["session_id"] = VeldetoManager.sessionId;
 		// seq is taken from VeldetoManager.seq as it stands; nothing here changes it.
-		aux ["seq"].AsInt = VeldetoManager.seq;
-		aux ["comments"] = sendMessageInputField.text;
+		input ["seq"].AsInt = VeldetoManager.seq;
+		input ["comments"] = sendMessageInputField.text;
 		
 		VeldetoManager.OnError += onError;
 		VeldetoManager.OnReceive += onSendingTaps;
-		VeldetoManager.send(aux.ToString());
+		VeldetoManager.send(input.ToString());
 	}
 	
 	public void onSendingTaps (string data){
@@ -197,27 +197,26 @@ public class paymentsScene : MonoBehaviour {
 		VeldetoManager.OnReceive -= onSendingTaps;
 		loadingPanel.SetActive(false);
 		
-		var N = JSONNode.Parse(data);
+		var jsResponse = JSONNode.Parse(data);
 		
 		string msgTitle;
 		string msgMessage;
 		
-		if (N ["id"].Value.Equals ("ok")) {
-			Debug.Log ("OK: " + N.ToString ());
+		if (jsResponse ["id"].Value.Equals ("ok")) {
+			Debug.Log ("OK: " + jsResponse.ToString ());
 			
 			msgTitle = "Send Taps";
-			// senderText holds the recipient name captured in send.
-			msgMessage = amountText + " Taps has been sent to @" + senderText;
+			msgMessage = amountText + " Taps has been sent to @" + receiverText;
 			modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 			
 			Application.LoadLevel("Home");
 
 		} else {
-			Debug.Log ("KO: " + N.ToString ());
+			Debug.Log ("KO: " + jsResponse.ToString ());
 			
 			msgTitle = "Send Taps Failed";
 			// A reply that is not "ok" shows the server's "error" field as the message.
-			msgMessage = (string)N ["error"];
+			msgMessage = (string)jsResponse ["error"];
 			modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 			
 		}

@@ -16,14 +16,14 @@ public class transactionsScene : MonoBehaviour
 	public Transform menuPanel;
 
 	private bool loadingTransactions = false;
-	private RectTransform scrollViewTranform;
+	private RectTransform scrollViewTransform;
 	private RectTransform pageUpPanel;
 	private bool emptyTransactions = false;
 
 	void Start ()
 	{
-		scrollViewTranform = (RectTransform)GameObject.Find("Content").GetComponent<RectTransform>();
-		pageUpPanel = (RectTransform)GameObject.Find("PageUpPanel").GetComponent<RectTransform>();
+		scrollViewTransform = GameObject.Find("Content").GetComponent<RectTransform>();
+		pageUpPanel = GameObject.Find("PageUpPanel").GetComponent<RectTransform>();
 	}
 
 	void Awake() 
@@ -40,7 +40,7 @@ public class transactionsScene : MonoBehaviour
 		}
 
 		// skip is never set before this, so the first request always starts at 0.
-		getTapsTransactions((int)skip, (int)limit);
+		getTapsTransactions(skip, limit);
 	}
 
 	public void getTapsTransactions(int _skip, int _limit)
@@ -61,7 +61,7 @@ public class transactionsScene : MonoBehaviour
 		{
 			transScrollList = gameObject.GetComponent<ScrollList>();
 			
-			getTransactions((int)skip, (int)limit);
+			getTransactions(skip, limit);
 		}
 	}
 
@@ -84,7 +84,7 @@ public class transactionsScene : MonoBehaviour
 		
 		transScrollList = gameObject.GetComponent<ScrollList>();
 		loadingTransactions = false;
-		getTransactions((int)skip,(int)limit);
+		getTransactions(skip, limit);
 		yield return null;
 	}
 
@@ -103,8 +103,8 @@ public class transactionsScene : MonoBehaviour
 			js["username"] = VeldetoManager.username;
 			js["session_id"] = VeldetoManager.sessionId;
 			js["seq"].AsInt = VeldetoManager.seq;
-			js["skip"].AsInt = (int)_skip;
-			js["limit"].AsInt = (int)_limit;
+			js["skip"].AsInt = _skip;
+			js["limit"].AsInt = _limit;
 			
 			Debug.Log("Input: " + js.ToString());
 			
@@ -210,20 +210,20 @@ public class transactionsScene : MonoBehaviour
 
 		// Pulling down past the PageUpPanel height reloads the scene, which starts again at skip
 		// 0.
-		if (scrollViewTranform.localPosition.y <= -pageUpPanel.sizeDelta.y)
+		if (scrollViewTransform.localPosition.y <= -pageUpPanel.sizeDelta.y)
 		{
 			Application.LoadLevel("Transactions");
 		}
 
-		if (scrollViewTranform.sizeDelta.y > 0)
+		if (scrollViewTransform.sizeDelta.y > 0)
 		{
-			if (scrollViewTranform.localPosition.y >= scrollViewTranform.sizeDelta.y+(pageUpPanel.sizeDelta.y))
+			if (scrollViewTransform.localPosition.y >= scrollViewTransform.sizeDelta.y+(pageUpPanel.sizeDelta.y))
 			{
 				// Past the content end plus the panel, the next page is requested, e.g. limit 20
 				// gives skip 0, 20, 40.
 				skip += limit;
 
-				getTapsTransactions((int)skip, (int)limit);
+				getTapsTransactions(skip, limit);
 			}
 		}
 	}

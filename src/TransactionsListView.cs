@@ -45,7 +45,7 @@ public class TransactionsListView : MonoBehaviour {
 	public void Start()
 	{
 		// The TAPS column must be added before columnWidthStates is sized from the column count.
-		AddTestData();
+		SetUpListView();
 		ListView.ColumnClick += OnColumnClick;
 		
 		columnWidthStates = new int[columnCount];
@@ -100,7 +100,7 @@ public class TransactionsListView : MonoBehaviour {
 		}
 	}
 	
-	private void AddTestData()
+	private void SetUpListView()
 	{
 		if (ListView != null)
 		{
@@ -126,10 +126,10 @@ public class TransactionsListView : MonoBehaviour {
 	{
 		Text amountField;
 		
-		GameObject twoTextsObj = GameObject.Instantiate(ListItemPrefab);
+		GameObject listItemObj = GameObject.Instantiate(ListItemPrefab);
 		
 		
-		amountField = twoTextsObj.transform.Find ("ColumnPanel1/Amount").GetComponent<Text>();
+		amountField = listItemObj.transform.Find ("ColumnPanel1/Amount").GetComponent<Text>();
 		
 		// A row whose username (the "to" field) matches the signed-in user is shown green as
 		// received. Other rows are shown red with a leading minus.
@@ -141,12 +141,12 @@ public class TransactionsListView : MonoBehaviour {
 			amountField.text = "-" + item.SubItems[0].Text;
 		}
 
-		twoTextsObj.transform.Find("ColumnPanel2/RowPanel1/Username").GetComponent<Text>().text = item.SubItems[1].Text;
-		twoTextsObj.transform.Find("ColumnPanel2/RowPanel2/Date").GetComponent<Text>().text = item.SubItems[2].Text;
+		listItemObj.transform.Find("ColumnPanel2/RowPanel1/Username").GetComponent<Text>().text = item.SubItems[1].Text;
+		listItemObj.transform.Find("ColumnPanel2/RowPanel2/Date").GetComponent<Text>().text = item.SubItems[2].Text;
 
-		twoTextsObj.transform.Find("ColumnPanel3/Comments").GetComponent<Text>().text = item.SubItems[3].Text;
+		listItemObj.transform.Find("ColumnPanel3/Comments").GetComponent<Text>().text = item.SubItems[3].Text;
 		
-		item.SubItems[0].CustomControl = twoTextsObj.transform as RectTransform;
+		item.SubItems[0].CustomControl = listItemObj.transform as RectTransform;
 
 
 	}

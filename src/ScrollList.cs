@@ -43,18 +43,18 @@ public class ScrollList : MonoBehaviour {
 			bool transPositiveAmount;
 			bool transPendingStatus;
 
-			string tempToFrom = (string)jsResponse["txs"][i]["to"];
+			string tempToFrom = jsResponse["txs"][i]["to"];
 			// A transaction sent to the current user counts as incoming, so the other party is the
 			// sender and the amount is shown as positive.
 			if(tempToFrom == VeldetoManager.username){
-				transToFromUsername = (string)jsResponse["txs"][i]["from"];
+				transToFromUsername = jsResponse["txs"][i]["from"];
 				transPositiveAmount = true;
 			} else {
-				transToFromUsername = (string)jsResponse["txs"][i]["to"];
+				transToFromUsername = jsResponse["txs"][i]["to"];
 				transPositiveAmount = false;
 			}
 
-			string tempTransPending = (string)jsResponse["txs"][i]["status"];
+			string tempTransPending = jsResponse["txs"][i]["status"];
 			// Any status other than exactly "COMPLETED", including a missing one, is shown as
 			// pending.
 			if(tempTransPending == "COMPLETED"){
@@ -63,14 +63,14 @@ public class ScrollList : MonoBehaviour {
 				transPendingStatus = true;
 			}
 
-			AddItemToScrollList((string)jsResponse["txs"][i]["date"], (string)jsResponse["txs"][i]["title"], transPositiveAmount, transToFromUsername, transPendingStatus, (string)jsResponse["txs"][i]["amount"], (string)jsResponse["txs"][i]["comments"]);
+			AddItemToScrollList(jsResponse["txs"][i]["date"], jsResponse["txs"][i]["title"], transPositiveAmount, transToFromUsername, transPendingStatus, jsResponse["txs"][i]["amount"], jsResponse["txs"][i]["comments"]);
 		}
 	}
 
 	void AddItemToScrollList(string transDate, string transTitle, bool amountPositive, string transToFromUsername, bool isPending, string transTapsAmount, string commentsMessage) {
 		string addSymbol;
 
-		GameObject newItem = Instantiate(itemButton) as GameObject;
+		GameObject newItem = Instantiate(itemButton);
 		ItemButton button = newItem.GetComponent<ItemButton>();
 
 		DateTime transDateTime;
@@ -104,7 +104,7 @@ public class ScrollList : MonoBehaviour {
 		if (transDateTime >= DateTime.Today) {
 			if(!todayItemInfoShowed){
 				todayItemInfoShowed = true;
-				GameObject transItemInfo = Instantiate(itemInfo) as GameObject;
+				GameObject transItemInfo = Instantiate(itemInfo);
 				transItemInfo.GetComponentsInChildren<Text>()[0].text = "TODAY";
 				transItemInfo.transform.SetParent(contentPanel);
 				transItemInfo.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -112,7 +112,7 @@ public class ScrollList : MonoBehaviour {
 		} else if (transDateTime >= DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7))) {
 			if(!thisWeekItemInfoShowed){
 				thisWeekItemInfoShowed = true;
-				GameObject transItemInfo = Instantiate(itemInfo) as GameObject;
+				GameObject transItemInfo = Instantiate(itemInfo);
 				transItemInfo.GetComponentsInChildren<Text>()[0].text = "THIS WEEK (Monday first Day)";
 				transItemInfo.transform.SetParent(contentPanel);
 				transItemInfo.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -120,7 +120,7 @@ public class ScrollList : MonoBehaviour {
 		} else if (transDateTime >= new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1)) {
 			if(!thisMonthItemInfoShowed){
 				thisMonthItemInfoShowed = true;
-				GameObject transItemInfo = Instantiate(itemInfo) as GameObject;
+				GameObject transItemInfo = Instantiate(itemInfo);
 				transItemInfo.GetComponentsInChildren<Text>()[0].text = "THIS MONTH";
 				transItemInfo.transform.SetParent(contentPanel);
 				transItemInfo.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -128,7 +128,7 @@ public class ScrollList : MonoBehaviour {
 		} else if (transDateTime >= new DateTime(DateTime.Today.Year, 1, 1)) {
 			if(!thisYearItemInfoShowed){
 				thisYearItemInfoShowed = true;
-				GameObject transItemInfo = Instantiate(itemInfo) as GameObject;
+				GameObject transItemInfo = Instantiate(itemInfo);
 				transItemInfo.GetComponentsInChildren<Text>()[0].text = "THIS YEAR";
 				transItemInfo.transform.SetParent(contentPanel);
 				transItemInfo.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -136,7 +136,7 @@ public class ScrollList : MonoBehaviour {
 		} else {
 			if(!lastYearsItemInfoShowed){
 				lastYearsItemInfoShowed = true;
-				GameObject transItemInfo = Instantiate(itemInfo) as GameObject;
+				GameObject transItemInfo = Instantiate(itemInfo);
 				transItemInfo.GetComponentsInChildren<Text>()[0].text = "LAST YEARS";
 				transItemInfo.transform.SetParent(contentPanel);
 				transItemInfo.transform.localScale = new Vector3(1f, 1f, 1f);

@@ -129,7 +129,7 @@ public class SignUp_4Scene : MonoBehaviour {
 			Application.LoadLevel ("Home");
 		} else {
 			string msgTitle = "Sign Up Failed";
-			string msgMessage = (string)jsResponse["error"];
+			string msgMessage = jsResponse["error"];
 
 			modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 		}

@@ -202,10 +202,10 @@ public class TransactionsListView : MonoBehaviour {
 			// Each "txs" entry is read for date, to, amount and comments.
 			for (int i=0; i<jsResponse["txs"].Count; i++)
 			{
-				AddListViewItem ((string)jsResponse["txs"][i]["date"],
-				                 (string)jsResponse["txs"][i]["to"],
-				                 (string)jsResponse ["txs"][i] ["amount"],
-				                 (string)jsResponse["txs"][i]["comments"]);
+				AddListViewItem (jsResponse["txs"][i]["date"],
+				                 jsResponse["txs"][i]["to"],
+				                 jsResponse ["txs"][i] ["amount"],
+				                 jsResponse["txs"][i]["comments"]);
 			
 			}
 			

@@ -232,7 +232,7 @@ public class VeldetoManager : MonoBehaviour {
 						// If decryption fails, it is only logged. _key keeps its previous value
 						// and OnReceive still fires.
 						try {
-							_key = TapCrypto.RsaDecrypt ((string)jsonResponse ["payload"], _nkey);
+							_key = TapCrypto.RsaDecrypt (jsonResponse ["payload"], _nkey);
 						}
 						catch(Exception ex) {
 							Debug.Log (ex.Message);
@@ -250,31 +250,31 @@ public class VeldetoManager : MonoBehaviour {
 					// its key is present, so absent keys keep earlier values.
 					if (jsonResponse["id"].Value.Equals("ok") || jsonResponse["id"].Value.Equals("ko")) {
 						if (jsonResponse["session_id"] != null) {
-							_session_id = (string)jsonResponse["session_id"];
+							_session_id = jsonResponse["session_id"];
 						}
 						if (jsonResponse["username"] != null) {
-							_username = (string)jsonResponse["username"];
+							_username = jsonResponse["username"];
 						}
 						if (jsonResponse["firstname"] != null) {
-							_username_firstname = (string)jsonResponse["firstname"];
+							_username_firstname = jsonResponse["firstname"];
 						}
 						if (jsonResponse["lastname"] != null) {
-							_username_lastname = (string)jsonResponse["lastname"];
+							_username_lastname = jsonResponse["lastname"];
 						}
 						if (jsonResponse["email"] != null) {
-							_email = (string)jsonResponse["email"];
+							_email = jsonResponse["email"];
 						}
 						if (jsonResponse["address"] != null) {
-							_btc_address = (string)jsonResponse["address"];
+							_btc_address = jsonResponse["address"];
 						}
 						if (jsonResponse["image"] != null) {
-							_username_image = (string)jsonResponse["image"];
+							_username_image = jsonResponse["image"];
 						}
 						if (jsonResponse["nodes"] != null) {
 							_nodes = jsonResponse["nodes"].AsInt;
 						}
 						if (jsonResponse["tapusd"] != null) {
-							_tapusd = decimal.Parse((string)jsonResponse["tapusd"], System.Globalization.CultureInfo.InvariantCulture);
+							_tapusd = decimal.Parse(jsonResponse["tapusd"], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						if (jsonResponse["network_status"] != null) {
 							_net_status = jsonResponse["network_status"]["status"].Value;
@@ -286,10 +286,10 @@ public class VeldetoManager : MonoBehaviour {
 							_seq = Sequence.next(jsonResponse["seq"].AsInt);
 						}
 						if (jsonResponse["phone"] != null) {
-							_phone = (string)jsonResponse["phone"];
+							_phone = jsonResponse["phone"];
 						}
 						if (jsonResponse["cc"] != null) {
-							_cc = (string)jsonResponse["cc"];
+							_cc = jsonResponse["cc"];
 						}
 						if (jsonResponse["level"] != null) {
 							_level = jsonResponse["level"].AsInt;
@@ -307,7 +307,7 @@ public class VeldetoManager : MonoBehaviour {
 							_next_reward = jsonResponse["next_reward"].AsInt;
 						}
 						if (jsonResponse["balance"] != null) {
-							_balance = (string)jsonResponse["balance"];
+							_balance = jsonResponse["balance"];
 						}
 						if (jsonResponse["difficulty"] != null) {
 							_difficulty = jsonResponse["difficulty"].AsInt;
@@ -317,7 +317,7 @@ public class VeldetoManager : MonoBehaviour {
 						if (jsonResponse["key"] != null && jsonResponse["key"]["n"] != null && jsonResponse["key"]["payload"] != null) {
 							_nkey = jsonResponse["key"]["n"].AsInt;
 							try {
-								_key = TapCrypto.RsaDecrypt ((string)jsonResponse ["key"]["payload"], _nkey);
+								_key = TapCrypto.RsaDecrypt (jsonResponse ["key"]["payload"], _nkey);
 							}
 							catch(Exception ex) {
 								Debug.Log (ex.Message);

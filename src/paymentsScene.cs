@@ -216,7 +216,7 @@ public class paymentsScene : MonoBehaviour {
 			
 			msgTitle = "Send Taps Failed";
 			// A reply that is not "ok" shows the server's "error" field as the message.
-			msgMessage = (string)jsResponse ["error"];
+			msgMessage = jsResponse ["error"];
 			modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 			
 		}

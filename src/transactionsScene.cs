@@ -133,7 +133,7 @@ public class transactionsScene : MonoBehaviour
 		
 		JSONNode jsResponse = JSON.Parse(data);
 		
-		string id = (string)jsResponse["id"];
+		string id = jsResponse["id"];
 		
 		if (id.Equals("ok"))
 		{
@@ -153,7 +153,7 @@ public class transactionsScene : MonoBehaviour
 			Debug.Log("KO: " + jsResponse.ToString());
 
 			string msgTitle = "Unable to Get Tap Server Transactions";
-			string msgMessage = (string)jsResponse["error"];
+			string msgMessage = jsResponse["error"];
 			modalPanel.ModalNativeBoxMessage(msgTitle, msgMessage);
 		}
 

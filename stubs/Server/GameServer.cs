@@ -1,5 +1,5 @@
 // Stand-in for the game server: no real one can be reached, so this program speaks the same
-// protocol (shared PROTOCOL.md) with accounts kept in memory. It also runs the echo server of
+// protocol with accounts kept in memory. It also runs the echo server of
 // the `test` screen over TLS, with a certificate it makes for itself at start.
 using System;
 using System.Collections.Generic;
